@@ -74,25 +74,30 @@ namespace KAcRplanClient
                     Mostrar("resultado", kactus.AS_GetRecords(c[1], int.Parse(c[2]), out cuenta, 0, "", ref parametros, ref owner));
                     Mostrar("RecsOut", cuenta);
                     Mostrar("Params", parametros);
+                    Mostrar("OwnerData", owner);
                     break;
                 case "AS_ApplyUpdates":
                     object delta = c.Skip(3).Select(f => (object)f.Split(',').ToArray<object>()).ToArray();
                     Mostrar("resultado", kactus.AS_ApplyUpdates(c[1], delta, int.Parse(c[2]), out cuenta, ref owner));
                     Mostrar("ErrorCount", cuenta);
+                    Mostrar("OwnerData", owner);
                     break;
                 case "AS_DataRequest":
                     Mostrar("resultado", kactus.AS_DataRequest(c[1], Arreglo(c.Skip(2).ToArray())));
                     break;
                 case "AS_GetParams":
                     Mostrar("resultado", kactus.AS_GetParams(c[1], ref owner));
+                    Mostrar("OwnerData", owner);
                     break;
                 case "AS_RowRequest":
                     Mostrar("resultado", kactus.AS_RowRequest(c[1], Campo(c[2]), int.Parse(c[3]), ref owner));
+                    Mostrar("OwnerData", owner);
                     break;
                 case "AS_Execute":
                     parametros = Parametros(c.Skip(3).ToArray());
                     kactus.AS_Execute(c[1], c[2], ref parametros, ref owner);
                     Mostrar("Params", parametros);
+                    Mostrar("OwnerData", owner);
                     break;
                 case "Generic":
                     Mostrar("resultado", kactus.Generic(Arreglo(resto), out datos));

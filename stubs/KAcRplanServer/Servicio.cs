@@ -79,9 +79,12 @@ namespace KAcRplanServer
             }
         }
 
-        static string Tabla(string provider)
+        /// <summary>
+        /// Nombre de tabla o columna entre comillas para SQL
+        /// </summary>
+        static string Citar(string nombre)
         {
-            return "\"" + provider.Replace("\"", "\"\"") + "\"";
+            return "\"" + nombre.Replace("\"", "\"\"") + "\"";
         }
 
         static string[] Columnas(string provider)
@@ -90,7 +93,7 @@ namespace KAcRplanServer
             {
                 try
                 {
-                    using (SqliteDataReader lector = new SqliteCommand("SELECT * FROM " + Tabla(provider) + " LIMIT 0", bd).ExecuteReader())
+                    using (SqliteDataReader lector = new SqliteCommand("SELECT * FROM " + Citar(provider) + " LIMIT 0", bd).ExecuteReader())
                         return Enumerable.Range(0, lector.FieldCount).Select(lector.GetName).ToArray();
                 }
                 catch (SqliteException ex)
@@ -108,14 +111,14 @@ namespace KAcRplanServer
         {
             string[] columnas = Columnas(provider);
             object[] valores = datos.SelectMany(d => Convert.ToString(d).Split(';')).Where(v => v != "").ToArray<object>();
-            string filtro = string.Join(" AND ", columnas.Take(valores.Length).Select(c => "\"" + c + "\" = ?"));
-            return Consultar("SELECT * FROM " + Tabla(provider) + (filtro == "" ? "" : " WHERE " + filtro), valores);
+            string filtro = string.Join(" AND ", columnas.Take(valores.Length).Select(c => Citar(c) + " = ?"));
+            return Consultar("SELECT * FROM " + Citar(provider) + (filtro == "" ? "" : " WHERE " + filtro), valores);
         }
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
             ValidarSesion();
-            string insertar = "INSERT INTO " + Tabla(ProviderName) + " VALUES (" + string.Join(", ", Columnas(ProviderName).Select(c => "?")) + ")";
+            string insertar = "INSERT INTO " + Citar(ProviderName) + " VALUES (" + string.Join(", ", Columnas(ProviderName).Select(c => "?")) + ")";
             List<object> errores = new List<object>();
             lock (candado)
             {
@@ -167,8 +170,8 @@ namespace KAcRplanServer
         public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
         {
             ValidarSesion();
-            string primera = "\"" + Columnas(ProviderName)[0] + "\"";
-            return Consultar("SELECT * FROM " + Tabla(ProviderName) + " WHERE " + primera + " = ? LIMIT 1", Row).FirstOrDefault() ?? new object[0];
+            string primera = Citar(Columnas(ProviderName)[0]);
+            return Consultar("SELECT * FROM " + Citar(ProviderName) + " WHERE " + primera + " = ? LIMIT 1", Row).FirstOrDefault() ?? new object[0];
         }
 
         public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
