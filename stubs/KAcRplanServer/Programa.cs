@@ -2,6 +2,8 @@
 // IKAcRplanWCF con el ServiceHost de Mono sobre net.tcp, con una base SQLite en memoria.
 using System;
 using System.Collections.Generic;
+using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.Serialization;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
@@ -51,6 +53,14 @@ namespace KAcRplanServer
     class Programa
     {
         /// <summary>
+        /// Campo privado de un objeto de Mono
+        /// </summary>
+        static object Campo(object objeto, string nombre)
+        {
+            return objeto.GetType().GetField(nombre, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(objeto);
+        }
+
+        /// <summary>
         /// mono KAcRplanServer.exe host:puerto servicio
         /// </summary>
         static void Main(string[] args)
@@ -65,10 +75,24 @@ namespace KAcRplanServer
                 operacion.Behaviors.Add(new SerializadorArreglos(operacion));
             }
             host.Open();
-            foreach (ChannelDispatcher despachador in host.ChannelDispatchers)
-                despachador.ErrorHandlers.Add(new ManejadorFallas());
+            ChannelDispatcher despachador = (ChannelDispatcher)host.ChannelDispatchers[0];
+            despachador.ErrorHandlers.Add(new ManejadorFallas());
+            // El listener net.tcp de Mono deja en su cola al cliente que llega entre mirar la cola y registrar
+            // una espera, y al avisar lee esperas[0] sin bloqueo. Una espera fija en el índice 0 evita lo
+            // segundo; despertar las esperas mientras haya clientes en cola, lo primero
+            object listener = Campo(despachador.Listener, "inner_listener");
+            SynchronizedCollection<ManualResetEvent> esperas = (SynchronizedCollection<ManualResetEvent>)Campo(listener, "accept_handles");
+            Queue<TcpClient> clientes = (Queue<TcpClient>)Campo(listener, "accepted_clients");
+            esperas.Insert(0, new ManualResetEvent(false));
             Console.WriteLine("KAcRplanServer escuchando en " + direccion);
-            Thread.Sleep(Timeout.Infinite);
+            while (true)
+            {
+                Thread.Sleep(20);
+                if (clientes.Count > 0)
+                    lock (esperas.SyncRoot)
+                        foreach (ManualResetEvent espera in esperas)
+                            espera.Set();
+            }
         }
     }
 }
