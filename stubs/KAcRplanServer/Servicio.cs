@@ -119,15 +119,16 @@ namespace KAcRplanServer
         {
             ValidarSesion();
             string insertar = "INSERT INTO " + Citar(ProviderName) + " VALUES (" + string.Join(", ", Columnas(ProviderName).Select(c => "?")) + ")";
+            object[][] filas = ((object[])Delta).Cast<object[]>().ToArray();
             List<object> errores = new List<object>();
             lock (candado)
             {
                 Consultar("BEGIN");
-                foreach (object fila in (object[])Delta)
+                foreach (object[] fila in filas)
                 {
                     try
                     {
-                        Ejecutar(insertar, (object[])fila);
+                        Ejecutar(insertar, fila);
                     }
                     catch (SqliteException ex)
                     {
