@@ -200,10 +200,12 @@ namespace KAcRplanTests
         [Fact]
         public void SesionPerdida_SeReconectaDondeElCodigoLoHace()
         {
-            using KAcRplan registros = Conectar(), sql = Conectar();
-            KAcRplan generico = Conectar();
+            using KAcRplan registros = Conectar(), sql = Conectar(), generico = Conectar(), sinServidor = new KAcRplan();
             servidor.Detener();
+            sinServidor.Set_Appserver(servidor.Direccion, "KAcRplan");
+            int login = sinServidor.ProgramLogin(new object[] { "ana" }, out _, out _);
             servidor.Iniciar();
+            Assert.Equal(1, login);
             object parametros = DBNull.Value;
             registros.AS_GetRecords("PROGRAMAS", -1, out int cuenta, 0, "", ref parametros, ref owner);
             Assert.Equal(0, cuenta);
