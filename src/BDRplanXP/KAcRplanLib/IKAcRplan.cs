@@ -7,7 +7,7 @@ namespace KAcRplanBD
     [GuidAttribute("A88B3803-7359-4628-A6D9-C7575AADE1E1"), ComVisible(true)]
     public interface IKAcRplan
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStServicio);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

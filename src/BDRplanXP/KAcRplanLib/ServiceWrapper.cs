@@ -14,14 +14,14 @@ namespace KactusDiscovery
         public T Channel { get; private set; }
 
         /// <summary>
-        /// Prepara el canal hacia net.tcp://valueA/valueB
+        /// Prepara el canal hacia net.tcp://pStServidor/pStServicio
         /// </summary>
-        /// <param name="valueA">Servidor de aplicaciones y puerto (host:puerto)</param>
-        /// <param name="valueB">Nombre del servicio</param>
-        public ServiceWrapper(string valueA, string valueB)
+        /// <param name="pStServidor">Servidor de aplicaciones y puerto (host:puerto)</param>
+        /// <param name="pStServicio">Nombre del servicio</param>
+        public ServiceWrapper(string pStServidor, string pStServicio)
         {
             ChannelFactory<T> fabrica = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
+                new EndpointAddress("net.tcp://" + pStServidor + "/" + pStServicio));
             Channel = fabrica.CreateChannel();
         }
     }
