@@ -510,8 +510,7 @@ namespace KAcRplanBD
             try
             {
                 object[] valage = (object[])pDataIN;
-                int pValue = com.GenerarRMT(valage);
-                return pValue;
+                return com.GenerarRMT(valage);
             }
             catch (FaultException ex)
             {
@@ -578,22 +577,22 @@ namespace KAcRplanBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object[] valage1 = (object[])pDataIN;
-                object[] valore1;
-                int p_out1;
-                p_out1 = com.EjecutarSQL(valage1, out valore1, out pStError);
-                pDataOUT = valore1;
-                return p_out1;
+                object[] valage = (object[])pDataIN;
+                object[] valore;
+                int p_out;
+                p_out = com.EjecutarSQL(valage, out valore, out pStError);
+                pDataOUT = valore;
+                return p_out;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object[] valage2 = (object[])pDataIN;
-                object[] valore2;
-                int p_out2;
-                p_out2 = com.EjecutarSQL(valage2, out valore2, out pStError);
-                pDataOUT = valore2;
-                return p_out2;
+                object[] valage = (object[])pDataIN;
+                object[] valore;
+                int p_out;
+                p_out = com.EjecutarSQL(valage, out valore, out pStError);
+                pDataOUT = valore;
+                return p_out;
             }
             catch (Exception ex)
             {
